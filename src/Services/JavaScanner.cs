@@ -11,7 +11,7 @@ public static class JavaScanner
     {
         string exe = OperatingSystem.IsWindows() ? "javaw.exe" : "java";
         var binDirs = new List<string>();
-        binDirs.AddRange(HomesIn(DataPaths.Jre));
+        binDirs.AddRange(BinDirsIn(DataPaths.Jre));
         var javaHome = Environment.GetEnvironmentVariable("JAVA_HOME");
         if (!string.IsNullOrWhiteSpace(javaHome)) binDirs.Add(Path.Combine(javaHome, "bin"));
         binDirs.AddRange((Environment.GetEnvironmentVariable("PATH") ?? "")
@@ -19,8 +19,8 @@ public static class JavaScanner
         if (OperatingSystem.IsWindows())
         {
             var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            binDirs.AddRange(HomesIn(Path.Combine(programFiles, "Java")));
-            binDirs.AddRange(HomesIn(Path.Combine(programFiles, "Eclipse Adoptium")));
+            binDirs.AddRange(BinDirsIn(Path.Combine(programFiles, "Java")));
+            binDirs.AddRange(BinDirsIn(Path.Combine(programFiles, "Eclipse Adoptium")));
         }
 
         var seen = new HashSet<string>(OperatingSystem.IsWindows() ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
@@ -35,7 +35,7 @@ public static class JavaScanner
     }
 
     /// <summary>目录下每个运行时的 bin 目录。</summary>
-    private static IEnumerable<string> HomesIn(string dir) =>
+    private static IEnumerable<string> BinDirsIn(string dir) =>
         Directory.Exists(dir)
             ? Directory.GetDirectories(dir).Select(home => Path.Combine(home, "bin"))
             : Enumerable.Empty<string>();

@@ -54,7 +54,6 @@ public class ModpackService
 
         progress.Report(new ModpackProgress { Percent = percent, Message = "解压中…" });
         var dir = DataPaths.InstanceDir(pack.Id);
-        Directory.CreateDirectory(dir);
         await Task.Run(() => ZipFile.ExtractToDirectory(zip, dir, overwriteFiles: true), ct);
 
         var instance = new InstalledInstance { Id = pack.Id, Version = pack.Version };
