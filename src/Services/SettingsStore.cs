@@ -20,9 +20,7 @@ public static class SettingsStore
         return JsonSerializer.Deserialize<LauncherSettings>(File.ReadAllText(FilePath)) ?? new LauncherSettings();
     }
 
-    public static void Save(LauncherSettings settings)
-    {
-        Directory.CreateDirectory(DataPaths.Config);
+    /// <summary>写入设置；config 目录由 DataPaths 在首次使用时创建。</summary>
+    public static void Save(LauncherSettings settings) =>
         File.WriteAllText(FilePath, JsonSerializer.Serialize(settings, Options));
-    }
 }
