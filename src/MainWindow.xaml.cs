@@ -40,7 +40,7 @@ public partial class MainWindow : Window
     {
         LauncherConfig cfg;
         ServerStatus status;
-        // 服务器不可用或返回非 JSON 时按离线显示
+        // 服务器不可用、返回错误状态或非 JSON 时按离线显示
         try { cfg = await _api.GetConfigAsync(); } catch { cfg = new LauncherConfig(); }
         try { status = await _api.GetStatusAsync(); } catch { status = new ServerStatus(); }
         _home.Bind(cfg, status, _settings);

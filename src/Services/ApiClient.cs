@@ -28,7 +28,9 @@ public class ApiClient
     private async Task<JsonNode?> GetJsonAsync(string path)
     {
         var url = BaseUrl + path;
-        var json = await (await _http.GetAsync(url)).Content.ReadAsStringAsync();
+        using var response = await _http.GetAsync(url);
+        response.EnsureSuccessStatusCode();
+        var json = await response.Content.ReadAsStringAsync();
         // An empty or whitespace body yields null, and callers then return default objects.
         if (string.IsNullOrWhiteSpace(json)) return null;
         return JsonNode.Parse(json);

@@ -230,7 +230,8 @@ public partial class SettingsView : UserControl
         _settings.Fullscreen = false;
         _settings.JvmArgs = "";
         _settings.AutoConnect = true;
-        Save();
+        // Written directly: Save would copy the old control values back over the reset ones.
+        SettingsStore.Save(_settings);
         // Pushes the reset values back into the controls, with saves suppressed during the
         // refresh.
         BindSettings(_settings);   // 用恢复后的设置整体刷新
