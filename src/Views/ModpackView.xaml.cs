@@ -54,7 +54,7 @@ public partial class ModpackView : UserControl
         var installed = _service.GetInstalled(pack.Id);
         // A pack installed at a version other than the configured one counts as outdated and gets
         // the update button.
-        var installedVersion = installed != null && installed.Version == pack.Version;
+        var sameVersion = installed != null && installed.Version == pack.Version;
 
         var card = new Border
         {
@@ -128,16 +128,16 @@ public partial class ModpackView : UserControl
             left.Children.Add(notes);
         }
 
-        RefreshButton(installButton, installed, installedVersion);
+        RefreshButton(installButton, installed, sameVersion);
         // The handler captures this card's own button and progress controls, so each install
         // reports to its own card.
         installButton.Click += async (_, _) => await InstallAsync(pack, installButton, progress, progressMsg);
 
-        var grid = new DockPanel();
+        var dock = new DockPanel();
         DockPanel.SetDock(right, Dock.Right);
-        grid.Children.Add(right);
-        grid.Children.Add(left);
-        card.Child = grid;
+        dock.Children.Add(right);
+        dock.Children.Add(left);
+        card.Child = dock;
         return card;
     }
 

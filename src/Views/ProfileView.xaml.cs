@@ -20,10 +20,10 @@ public partial class ProfileView : UserControl
         SubtitleText.Text = "账号信息与游玩数据 · 当前账户为占位";
 
         // The link counts as live when any playtime has been reported or the server is online.
-        var api = status.PlaytimeTotalSeconds > 0 || status.Online;
-        ApiStateText.Text = api ? "已对接" : "待对接";
-        ApiStateDot.Fill = (Brush)FindResource(api ? "Green" : "Orange");
-        ApiStateText.Foreground = (Brush)FindResource(api ? "Green" : "Orange");
+        var apiLinked = status.PlaytimeTotalSeconds > 0 || status.Online;
+        ApiStateText.Text = apiLinked ? "已对接" : "待对接";
+        ApiStateDot.Fill = (Brush)FindResource(apiLinked ? "Green" : "Orange");
+        ApiStateText.Foreground = (Brush)FindResource(apiLinked ? "Green" : "Orange");
 
         // 游玩时长：来自 status.PlaytimeTotalSeconds。
         var totalSeconds = status.PlaytimeTotalSeconds;
@@ -38,6 +38,6 @@ public partial class ProfileView : UserControl
         var totalText = totalSeconds > 0 ? $"{hours} 小时 {minutes} 分钟" : "—";
         TagPlaytime.Text = $"总计 {totalText}（占位）";
         // The footer wording follows the same live flag as the status dot.
-        PtFoot.Text = api ? "数据来自服务器 API" : "占位数据 · 来自服务器 API（待对接）";
+        PtFoot.Text = apiLinked ? "数据来自服务器 API" : "占位数据 · 来自服务器 API（待对接）";
     }
 }
