@@ -205,7 +205,7 @@ public class ApiClient
         node is null || node.GetValueKind() == System.Text.Json.JsonValueKind.Null ? fallback : node.ToString();
 
     private static bool Bool(JsonNode? node) =>
-        node is not null && node.GetValueKind() != System.Text.Json.JsonValueKind.Null && (bool)node!;
+        node is not null && node.GetValueKind() != System.Text.Json.JsonValueKind.Null && (bool)node;
 
     private static double Num(JsonNode? node) =>
         node is null || node.GetValueKind() == System.Text.Json.JsonValueKind.Null ? 0d : (double)node;

@@ -125,7 +125,7 @@ public partial class ChangelogView : UserControl
                     VerticalAlignment = VerticalAlignment.Center,
                     Child = new TextBlock
                     {
-                        Text = string.IsNullOrWhiteSpace(_currentVersion) ? "当前版本" : "当前版本",
+                        Text = "当前版本",
                         Foreground = (Brush)FindResource("Green"),
                         FontSize = 11, FontWeight = FontWeights.SemiBold,
                     },
